@@ -1,0 +1,6 @@
+using Crestron.SimplSharp;
+using Janus.Winterfell;
+
+namespace Janus.Comms
+{
+}

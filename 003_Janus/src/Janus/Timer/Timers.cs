@@ -1,0 +1,9 @@
+using Crestron.SimplSharp;
+using System.Timers;
+using Janus.Components;
+
+namespace Janus.Timer
+{
+	[System.Runtime.InteropServices.ComVisibleAttribute(true)]
+	public delegate void TimerCallback( AsyncTimer firedBy);
+}
