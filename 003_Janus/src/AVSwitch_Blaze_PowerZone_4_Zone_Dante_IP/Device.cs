@@ -14,7 +14,6 @@ using Crestron.RAD.Common.Logging;
 using Crestron.RAD.Common.Events;
 using Crestron.RAD.DeviceTypes.Metering;
 using Crestron.RAD.DeviceTypes.MediaProcessor;
-using Janus.Winterfell;
 using Janus.Timer;
 using Janus.Components;
 using Janus.Comms;

@@ -14,7 +14,6 @@ using Crestron.RAD.DeviceTypes.Gateway;
 using Crestron.RAD.Common.ModuleBase;
 using Crestron.RAD.DeviceTypes.AudioSwitcher;
 using Crestron.RAD.DeviceTypes.Switcher;
-using Janus.Winterfell;
 using Janus.Timer;
 using Janus.Comms;
 using Janus.MessageHandler;

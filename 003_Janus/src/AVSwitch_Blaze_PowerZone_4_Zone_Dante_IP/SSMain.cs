@@ -1,6 +1,5 @@
 #region Usings
 using Crestron.SimplSharp;
-using Janus.Winterfell;
 using Crestron.RAD.DeviceTypes.Display;
 using Crestron.RAD.DeviceTypes.Logo;
 using Crestron.RAD.Common.Logging;

@@ -1,7 +1,6 @@
 using Crestron.SimplSharp;
 using Crestron.SimplSharp.Net.Http;
 using System.Collections.Generic;
-using Janus.Winterfell;
 using Janus.Timer;
 
 namespace Janus.Comms

@@ -88,7 +88,7 @@ namespace Janus.Comms
 
             MD5 md5 = MD5.Create();
             byte[] ha1 = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Username + ":" + realm + ":" + Password));
-            byte[] ha2 = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes("GET" + ":" + urlPath));
+            byte[] ha2 = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(req.Method + ":" + urlPath));
 
             string cNonce = GenerateRandomNonce();
             string nc = "00000001";
@@ -260,7 +260,7 @@ namespace Janus.Comms
 
         public string GetRequest(string url, Dictionary<string, string> headers, out Dictionary<string, string> respHeaders)
         {
-            HTTPReq req = new HTTPReq("GET", url);
+            HTTPReq req = new HTTPReq("GET", url, headers);
             return _sendRequest(req, 0, false, out respHeaders);
         }
 
@@ -292,7 +292,7 @@ namespace Janus.Comms
 
         public string DeleteRequest(string url, Dictionary<string, string> headers, out Dictionary<string, string> respHeaders)
         {
-            HTTPReq req = new HTTPReq("DELETE", url);
+            HTTPReq req = new HTTPReq("DELETE", url, headers);
             return _sendRequest(req, 0, false, out respHeaders);
         }
 

@@ -5,4 +5,10 @@ using SockErr = Crestron.SimplSharp.CrestronSockets.SocketErrorCodes;
 
 namespace Janus.Comms
 {
+	internal class Socket
+	{
+		public delegate void J_SocketStatusChangeEventHandler( SockStatus status);
+		public delegate void J_SocketRXEventHandler( byte[] data);
+		public delegate void J_SocketTXEventHandler( byte[] data);
+	}
 }

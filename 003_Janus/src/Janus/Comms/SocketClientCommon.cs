@@ -1,5 +1,4 @@
 using Crestron.SimplSharp;
-using Janus.Winterfell;
 
 namespace Janus.Comms
 {

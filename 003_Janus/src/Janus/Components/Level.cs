@@ -1,4 +1,3 @@
-using Derived.Device;
 using Crestron.SimplSharp;
 using Janus.Timer;
 

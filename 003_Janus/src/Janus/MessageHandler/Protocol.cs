@@ -6,6 +6,10 @@ namespace Janus.MessageHandler
 {
 	internal delegate void MessageTimedOutDelegate( MessageItem msg);
 
+	internal class MessageItem
+	{
+	}
+
 	[System.Runtime.InteropServices.ComVisibleAttribute(true)]
 	public enum BlockTagsType
 	{

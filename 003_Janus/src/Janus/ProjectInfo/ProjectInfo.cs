@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using Crestron.SimplSharp;
 using Janus.Debug;
-using Janus.Json;
 
 namespace Janus.ProjectInfo
 {

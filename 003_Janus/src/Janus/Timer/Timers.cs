@@ -6,4 +6,8 @@ namespace Janus.Timer
 {
 	[System.Runtime.InteropServices.ComVisibleAttribute(true)]
 	public delegate void TimerCallback( AsyncTimer firedBy);
+
+	public class PollingTimeout
+	{
+	}
 }
