@@ -12,7 +12,6 @@ namespace Crestron.RAD.Common.ModuleBase { }
 namespace Crestron.RAD.DeviceTypes.AudioSwitcher { }
 namespace Crestron.RAD.DeviceTypes.Display { }
 namespace Crestron.RAD.DeviceTypes.Full485Comms { }
-namespace Crestron.RAD.DeviceTypes.Gateway { }
 namespace Crestron.RAD.DeviceTypes.Gateway.Transports { }
 namespace Crestron.RAD.DeviceTypes.General485Comms { }
 namespace Crestron.RAD.DeviceTypes.Logo { }

@@ -10,6 +10,8 @@ using Janus.ProjectInfo;
 using Janus.Timer;
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Crestron.SimplSharp;
 using System.Linq;
 
 namespace SwitcherSolution
@@ -57,6 +59,23 @@ namespace SwitcherSolution
 
 		public Switcher()
 		{
+		}
+
+		/// <summary>
+		/// The host's start: builds the transport and the protocol from the counts, then hands the
+		/// protocol the driver data embedded beside the driver class.
+		/// </summary>
+		public void Initialize(IPAddress ipAddress, int port)
+		{
+			Port = port;
+			TcpTransport transport = new TcpTransport();
+			ConnectionTransport = transport;
+			SwitcherProtocol switcherProtocol = new SwitcherProtocol(transport, Id, ipAddress.ToString(), port, ZoneOuputsNumber, AnalogInputsNumber, SpDifInputsNumber, DanteInputsNumber, MixerInputsNumber);
+			Protocol = switcherProtocol;
+			using (StreamReader reader = new StreamReader(GetType().Assembly.GetManifestResourceStream(GetType().FullName + ".json")))
+			{
+				switcherProtocol.Initialize(reader.ReadToEnd());
+			}
 		}
 
 
