@@ -3,6 +3,8 @@
 //   dotnet run --project example -- switcher|gateway <ip> <port>
 using Crestron.SimplSharp;
 using Janus.Crestron.Blaze.PowerZone_4_Zone_Dante.IP;
+using Janus.Crestron.Blaze.PowerZone_MixInputs;
+using PlatformSolution;
 
 static class Program
 {
@@ -18,6 +20,10 @@ static class Program
         if (args[0] == "switcher")
         {
             RunSwitcher(ip, port);
+        }
+        else
+        {
+            RunGateway(ip, port);
         }
         return 0;
     }
@@ -59,5 +65,31 @@ static class Program
             }
         }
         switcher.Dispose();
+    }
+
+    static void RunGateway(IPAddress ip, int port)
+    {
+        var gateway = new Platform_Blaze_PowerZone_MixInputs_IP();
+        gateway.Initialize(ip, port);
+        var protocol = (PlatformProtocol)gateway.Protocol;
+        string line;
+        while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+        {
+            string command = line.Trim().Split(' ')[0];
+            if (command == "devices")
+            {
+                lock (protocol.Devices)
+                {
+                    foreach (var device in protocol.Devices)
+                    {
+                        Console.WriteLine("{0} {1} connected={2}", device.Id, device.Name, protocol.PairedDevices[device.Id].Connected);
+                    }
+                }
+            }
+            else if (command == "debug") protocol.ConsoleCommand(line.Trim());
+            else if (command == "disconnect") protocol.Disconnect();
+            else Console.WriteLine("? " + line);
+        }
+        gateway.Dispose();
     }
 }

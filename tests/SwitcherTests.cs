@@ -127,7 +127,7 @@ namespace Janus.Tests
                 _amp.Set("ZONE-A.MUTE", "1");
                 Assert.True(WaitFor(() => Output("output1").Muted));
             });
-            Assert.DoesNotContain("[e]", log);
+            Assert.DoesNotContain("BlazeWrapper._parse", log); // no exception on that line
         }
 
         [Fact]

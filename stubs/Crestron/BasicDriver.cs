@@ -19,6 +19,10 @@ namespace Crestron.RAD.Common.Interfaces
         string Id { get; }
         string Name { get; }
     }
+
+    public class UserAttributesEventArgs : EventArgs
+    {
+    }
 }
 
 namespace Crestron.RAD.Common.Transports

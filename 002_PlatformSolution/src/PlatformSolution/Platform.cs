@@ -22,6 +22,7 @@ namespace PlatformSolution
 		public void Initialize<T>(IPAddress ipAddress, int port)
 			where T : Extension
 		{
+			Port = port;
 			// The transport must exist before the protocol is built, because the protocol
 			// constructor receives it and stops it.
 			ConnectionTransport = new GenericTransport();

@@ -107,7 +107,7 @@ namespace PlatformSolution
         
         private void _onConnectionStateFeedback(object sender, ConnectionStatusEventArgs args)
         {
-            ConnectionChanged(args.State == connectionState.Connected);
+            ConnectionChanged(args.State == Driver.ConnectionState.Connected);
         }
 
         private void _onMixCountFeedback(object sender, IntegerEventArgs args)
