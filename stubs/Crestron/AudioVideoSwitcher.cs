@@ -31,7 +31,7 @@ namespace Crestron.RAD.DeviceTypes.AudioVideoSwitcher.Extender
 
 namespace Crestron.RAD.DeviceTypes.AudioVideoSwitcher
 {
-    public abstract class AAudioVideoSwitcherProtocol : ABaseDriverProtocol
+    public abstract class AAudioVideoSwitcherProtocol : ADriverProtocol
     {
         public readonly List<AudioVideoExtender> Inputs = new List<AudioVideoExtender>();
         public readonly List<AudioVideoExtender> Outputs = new List<AudioVideoExtender>();
@@ -109,7 +109,6 @@ namespace Crestron.RAD.DeviceTypes.AudioVideoSwitcher
         public void PowerOn() { Protocol.PowerOn(); }
         public void PowerOff() { Protocol.PowerOff(); }
         public void PowerToggle() { Protocol.PowerToggle(); }
-        public void RouteVideoInput(string inputId, string outputId) { Protocol.RouteVideoInput(inputId, outputId); }
         public void RouteAudioInput(string inputId, string outputId) { Protocol.RouteAudioInput(inputId, outputId); }
         public void SetExtenderVolume(string id, uint volume) { Protocol.ExtenderSetVolume(GetExtender(id), volume); }
         public void PressExtenderVolumeUp(string id) { Protocol.ExtenderPressVolumeUp(GetExtender(id)); }

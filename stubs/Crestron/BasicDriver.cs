@@ -74,9 +74,9 @@ namespace Crestron.RAD.Common.BasicDriver
         }
     }
 
-    public abstract class ABaseDriverProtocol : IDisposable
+    public abstract class ADriverProtocol : IDisposable
     {
-        protected ABaseDriverProtocol(ISerialTransport transport, byte id)
+        protected ADriverProtocol(ISerialTransport transport, byte id)
         {
         }
 

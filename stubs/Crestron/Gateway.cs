@@ -23,7 +23,7 @@ namespace Crestron.RAD.DeviceTypes.Gateway
     using Crestron.RAD.Common.BasicDriver;
     using Crestron.RAD.Common.Transports;
 
-    public abstract class AGatewayProtocol : ABaseDriverProtocol
+    public abstract class AGatewayProtocol : ADriverProtocol
     {
         /// <summary>The paired devices' information; lock it to read it from another thread.</summary>
         public readonly List<IDeviceInformation> Devices = new List<IDeviceInformation>();

@@ -17,14 +17,14 @@ namespace Janus.Crestron.Blaze.PowerZone
 	/// </summary>
 	public class BlazeWrapper : IDisposable
 	{
-		public const string POWER_REGISTER = "SYSTEM.STATUS.STATE";
-		public const string MIXER_COUNT_REGISTER = "SYSTEM.MIXER_COUNT";
-		public const string POWER_ON_STATE = "ON";
-		public const string NO_SOURCE = "NONE";
+		private const string POWER_REGISTER = "SYSTEM.STATUS.STATE";
+		private const string MIXER_COUNT_REGISTER = "SYSTEM.MIXER_COUNT";
+		private const string POWER_ON_STATE = "ON";
+		private const string NO_SOURCE = "NONE";
 		/// <summary>Source values are KIND-n, e.g. DANTE-2, in the order the inputs are numbered.</summary>
 		private static readonly string[] SOURCE_KINDS = { "ANALOG", "SPDIF", "DANTE", "MIX" };
 		/// <summary>Native level = gain in dB + GAIN_OFFSET, so levels 0..100 are -100..0 dB.</summary>
-		public const int GAIN_OFFSET = 100;
+		private const int GAIN_OFFSET = 100;
 		private const int VOLUME_STEP = 1;
 		private const int RAMP_INTERVAL = 200;
 		private const int RETRY_INTERVAL = 1000;
