@@ -14,7 +14,6 @@ namespace Crestron.RAD.DeviceTypes.AudioVideoSwitcher.Extender
     {
         public string Id { get; private set; }
         public string ApiIdentifier { get; private set; }
-        public string Name { get; private set; }
         /// <summary>Id of the input extender routed here, or null.</summary>
         public string AudioSourceExtenderId { get; set; }
         public uint Volume { get; set; }
@@ -24,7 +23,6 @@ namespace Crestron.RAD.DeviceTypes.AudioVideoSwitcher.Extender
         {
             Id = (string)data["id"];
             ApiIdentifier = (string)data["apiIdentifier"];
-            Name = (string)data["name"];
         }
     }
 }
