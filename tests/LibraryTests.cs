@@ -40,14 +40,23 @@ namespace Janus.Tests
             string output = Capture(() =>
             {
                 Janus.Debug.Debug.ConsoleCommand(new[] { "debug", "nonsense" });
+                Janus.Debug.Debug.ConsoleCommand(new[] { "debug", "x" });
+                log.w("warning after unknown letter");
                 log.i("info hidden");
+                Janus.Debug.Debug.ConsoleCommand(new[] { "debug", "v", "Tests.Global" });
                 Janus.Debug.Debug.ConsoleCommand(new[] { "debug", "i" });
                 log.i("info shown");
+                log.v("verbose hidden by global level");
+                Janus.Debug.Debug.ConsoleCommand(new[] { "debug", "v", "Tests.Global" });
+                log.v("verbose shown again");
                 Janus.Debug.Debug.ConsoleCommand(new[] { "debug", "w" });
             });
-            Assert.Contains("debug <e|w|i|d|v|off>", output);
+            Assert.Equal(2, output.Split("debug <e|w|i|d|v|off>").Length - 1);
+            Assert.Contains("warning after unknown letter", output);
             Assert.DoesNotContain("info hidden", output);
             Assert.Contains("info shown", output);
+            Assert.DoesNotContain("verbose hidden", output);
+            Assert.Contains("verbose shown again", output);
         }
     }
 

@@ -55,7 +55,7 @@ namespace Janus.Debug
         public static void ConsoleCommand(string[] args)
         {
             string word = args.Length > 1 ? args[1].ToLower() : "";
-            int level = word == "off" ? OFF : (word.Length == 1 ? LEVELS.IndexOf(word[0]) : -2);
+            int level = word == "off" ? OFF : (word.Length == 1 && LEVELS.Contains(word) ? LEVELS.IndexOf(word[0]) : -2);
             lock (g_lock)
             {
                 if (level < OFF)
@@ -70,6 +70,7 @@ namespace Janus.Debug
                 else
                 {
                     g_level = level;
+                    g_prefixLevels.Clear();
                     Console.WriteLine("debug level is {0}", _levelName(level));
                 }
             }
