@@ -84,7 +84,10 @@ namespace PlatformSolution
         {
             // Pushes the driver's current state about one second after start, because status
             // events raised before then may reach no device.
-            ConnectionChanged(_coreDriver.Connected);
+            lock (_pairedExtensions)
+            {
+                ConnectionChanged(_coreDriver.Connected);
+            }
             if (_connectedTimer != null)
             {
                 _connectedTimer.Stop();
@@ -95,13 +98,16 @@ namespace PlatformSolution
 		protected override void ConnectionChanged(bool connected)
         {
             DBG.i(string.Format("ConnectionChanged: {0}", connected));
-            base.ConnectionChanged(connected);
-
-            // Every stored extension gets the status, including mixers not yet added to the
-            // gateway.
-            foreach (Extension extensionDevice in _pairedExtensions.Values)
+            lock (_pairedExtensions)
             {
-                extensionDevice.SetConnectionStatus(connected);
+                base.ConnectionChanged(connected);
+
+                // Every stored extension gets the status, including mixers not yet added to the
+                // gateway.
+                foreach (Extension extensionDevice in _pairedExtensions.Values)
+                {
+                    extensionDevice.SetConnectionStatus(connected);
+                }
             }
         }
         
@@ -168,12 +174,15 @@ namespace PlatformSolution
             DBG.d("_storeExtensionDevice " + extensionDevice);
             GatewayPairedDeviceInformation deviceInformation = extensionDevice.PairedDeviceInformation;
             string deviceId = deviceInformation.Id;
-            // Duplicate Ids are ignored and the first instance is kept.
-            if (this._pairedExtensions.ContainsKey(deviceId))
+            lock (_pairedExtensions)
             {
-                return;
+                // Duplicate Ids are ignored and the first instance is kept.
+                if (this._pairedExtensions.ContainsKey(deviceId))
+                {
+                    return;
+                }
+                this._pairedExtensions.Add(deviceInformation.Id, extensionDevice);
             }
-            this._pairedExtensions.Add(deviceInformation.Id, extensionDevice);
         }
 
         private void _tryAddPairedExtensionDevices(int mixers)
@@ -181,12 +190,16 @@ namespace PlatformSolution
             DBG.d("_tryAddPairedExtensionDevices Num of Mixers" + mixers.ToString());
             // Mix ids are 1-based. A count of 0 or less adds nothing. Ids above 8 are skipped
             // because no extension is stored for them.
-            for (ushort mixId = 1; mixId <= mixers; ++mixId)
+            // The driver's thread and Initialize may both get here; one adds at a time.
+            lock (_pairedExtensions)
             {
-                string deviceId = string.Format("Extension_{0}_Mixer_{1}", _coreDriver.IntegrationID, mixId);
-                if (this._pairedExtensions.ContainsKey(deviceId))
+                for (ushort mixId = 1; mixId <= mixers; ++mixId)
                 {
-                    this._addPairedExtensionDevice(this._pairedExtensions[deviceId]);
+                    string deviceId = string.Format("Extension_{0}_Mixer_{1}", _coreDriver.IntegrationID, mixId);
+                    if (this._pairedExtensions.ContainsKey(deviceId))
+                    {
+                        this._addPairedExtensionDevice(this._pairedExtensions[deviceId]);
+                    }
                 }
             }
         }
