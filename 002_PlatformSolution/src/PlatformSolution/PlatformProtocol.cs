@@ -84,6 +84,7 @@ namespace PlatformSolution
         {
             // Pushes the driver's current state about one second after start, because status
             // events raised before then may reach no device.
+            // The state is read under the lock, so a change the driver raises meanwhile lands after it.
             lock (_pairedExtensions)
             {
                 ConnectionChanged(_coreDriver.Connected);
