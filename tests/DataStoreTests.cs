@@ -9,7 +9,7 @@ namespace Janus.Tests
     {
         // On a server the store always lives in user/JanusPersist under the current directory.
         static readonly string Dir = Path.Combine(Directory.GetCurrentDirectory(), "user", "JanusPersist");
-        static readonly string FilePath = Path.Combine(Dir, DataStore.JANUS_PERSIST_FILE) + DataStore.JANUS_PERSIST_FILE;
+        static readonly string FilePath = Path.Combine(Dir, DataStore.JANUS_PERSIST_FILE);
 
         public DataStoreTests()
         {

@@ -10,7 +10,7 @@ namespace Janus.Tests
 {
     public class HttpTests : IDisposable
     {
-        const string Realm = "janus", Nonce = "n0nce", User = "admin", Secret = "pw";
+        const string Realm = "janus", Nonce = "n0nce==", User = "admin", Secret = "pw";
         readonly int _port = FreePort();
         readonly HTTPServer _server = new HTTPServer();
         readonly HTTPSClient _client = new HTTPSClient();
@@ -49,11 +49,11 @@ namespace Janus.Tests
                     else
                     {
                         e.Response.Code = 401;
-                        e.Response.Header.SetHeaderValue("WWW-Authenticate", "Digest realm=\"" + Realm + "\",nonce=\"" + Nonce + "\",qop=\"auth\"");
+                        e.Response.Header.SetHeaderValue("WWW-Authenticate", "Digest realm=\"" + Realm + "\", nonce=\"" + Nonce + "\", qop=\"auth,auth-int\"");
                     }
                     break;
                 case "/login":
-                    e.Response.Header.SetHeaderValue("Set-Cookie", "session_id=abc123; Path=/");
+                    e.Response.Header.SetHeaderValue("Set-Cookie", "session_id=abc=123; Path=/");
                     e.Response.ContentString = "logged in";
                     break;
                 case "/whoami":
@@ -104,8 +104,8 @@ namespace Janus.Tests
 
             Assert.Equal("nobody", _client.GetRequest(Url("/whoami"), null));
             Assert.Equal("logged in", _client.GetRequest(Url("/login"), null));
-            Assert.Equal("session_id=abc123", _client.GetRequest(Url("/whoami"), null));
-            Assert.Equal("a=1;session_id=abc123", _client.GetRequest(Url("/whoami"), new Dictionary<string, string> { { "Cookie", "a=1" } }));
+            Assert.Equal("session_id=abc=123", _client.GetRequest(Url("/whoami"), null));
+            Assert.Equal("a=1;session_id=abc=123", _client.GetRequest(Url("/whoami"), new Dictionary<string, string> { { "Cookie", "a=1" } }));
             _client.ClearSessionCookie();
             Assert.Equal("nobody", _client.GetRequest(Url("/whoami"), null));
         }

@@ -279,6 +279,10 @@ namespace PlatformSolution
 		public override void Dispose()
         {
             DBG.d("GatewayProtocol Dispose");
+            if (_connectedTimer != null)
+            {
+                _connectedTimer.Dispose();
+            }
 			// Extensions are disposed first, while the core driver they reference is still alive.
 			foreach (Extension extensionDevice in _pairedExtensions.Values)
 			{

@@ -294,9 +294,9 @@ namespace SwitcherSolution
 
 			if (!outputId.HasValue()) return;
 
-			// The extender is used without a null check, so an unregistered identifier throws
-			// here.
+			// Feedback for an output with no registered extender is ignored.
 			var outputExtender = GetExtenderByApiIdentifier(outputId);
+			if (outputExtender == null) return;
 
 			DBG.i(string.Format("_onVolumeFeedback - outputExtender : {0} - level : {1}", outputExtender.ApiIdentifier, value.ToString()));
 			DeConstructExtenderVolume(outputExtender, value.ToString());
@@ -316,6 +316,7 @@ namespace SwitcherSolution
 			if (outputApiId.HasValue())
 			{
 				var outputExtender = GetExtenderByApiIdentifier(outputApiId);
+				if (outputExtender == null) return;
 				// Any value other than 1 reads as unmuted.
 				outputExtender.Muted = value == 1;
 				DBG.v(string.Format("_onMuteFeedback - outputExtender : {0} - state : {1}", outputExtender.ApiIdentifier, value == 1));

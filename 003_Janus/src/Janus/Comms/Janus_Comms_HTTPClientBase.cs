@@ -8,6 +8,7 @@ using Crestron.SimplSharp.Cryptography;
 using Janus.Debug;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using UrlParser = Crestron.SimplSharp.Net.Http.UrlParser;
 using HttpsRequestType = Crestron.SimplSharp.Net.Https.RequestType;
 
@@ -195,13 +196,13 @@ namespace Janus.Comms
                             else
                                 authHeader = commsResponse.Headers["WWW-Authenticate"];
                             authHeader = authHeader.Replace("Digest ", "");
-                            var values = authHeader.Split(',');
-                            var dict = values.Select(value => value.Split('=')).ToDictionary(pair => pair[0], pair => pair[1].Replace("\"", ""));
+                            var values = Regex.Matches(authHeader, "([\\w-]+)\\s*=\\s*(\"[^\"]*\"|[^,]*)").Cast<Match>();
+                            var dict = values.ToDictionary(match => match.Groups[1].Value, match => match.Groups[2].Value.Trim().Replace("\"", ""));
 
                             copy = commsResponse.CommsRequest.Request;
                             SessionId = null;
                             copy.Headers.Remove("Cookie");
-                            copy.Headers = GenerateDigestHeaders(copy, dict["realm"], dict["nonce"], dict["qop"]);
+                            copy.Headers = GenerateDigestHeaders(copy, dict["realm"], dict["nonce"], dict["qop"].Split(',').Any(q => q.Trim() == "auth") ? "auth" : dict["qop"]);
 
                             this.Debug("Resending request with authentication");
                             commsRequest = CreateRequest(copy);
@@ -214,7 +215,7 @@ namespace Janus.Comms
                 {
                     string cookies = commsResponse.Headers["Set-Cookie"];
                     var values = cookies.Split(';');
-                    var cookieList = values.Select(value => value.Split('=')).ToDictionary(pair => pair[0], pair => pair.Length > 1 ? pair[1].Replace(" ","") : "");
+                    var cookieList = values.Select(value => value.Trim().Split(new[] { '=' }, 2)).ToDictionary(pair => pair[0], pair => pair.Length > 1 ? pair[1].Replace(" ","") : "");
                     if (cookieList.ContainsKey("session_id"))
                     {
                         SessionId = cookieList["session_id"];
@@ -300,7 +301,8 @@ namespace Janus.Comms
         {
             HTTPReq req = new HTTPReq(type, url, headers);
             req.Body = postData;
-            return _sendRequest(req, 0, false, out UNUSED_HEADERS);
+            Dictionary<string, string> unusedHeaders;
+            return _sendRequest(req, 0, false, out unusedHeaders);
         }
 
         public void Connect()
@@ -329,7 +331,7 @@ namespace Janus.Comms
             //Parse the received data as a HTTP GET.
             string url = System.Text.Encoding.ASCII.GetString(data, 0, data.Length);
             string value = GetRequest(url, null);
-            if (value != null && value.Length > 0)
+            if (value != null && value.Length > 0 && onReceivedFromNetwork != null)
                 onReceivedFromNetwork(System.Text.Encoding.ASCII.GetBytes(value));
         }
 
@@ -344,7 +346,7 @@ namespace Janus.Comms
                     case "POST":
                         String res = PostRequest(msg.Url, msg.Data, msg.Headers);
 
-                        if (res != null && res.Length > 0)
+                        if (res != null && res.Length > 0 && onReceivedFromNetwork != null)
                         {
                             onReceivedFromNetwork(System.Text.Encoding.ASCII.GetBytes(res));
                         }
@@ -352,7 +354,7 @@ namespace Janus.Comms
                     case "PUT":
                         String res1 = PutRequest(msg.Url, msg.Data, msg.Headers);
 
-                        if (res1 != null && res1.Length > 0)
+                        if (res1 != null && res1.Length > 0 && onReceivedFromNetwork != null)
                         {
                             onReceivedFromNetwork(System.Text.Encoding.ASCII.GetBytes(res1));
                         }
@@ -360,7 +362,7 @@ namespace Janus.Comms
                     case "GET":
                         String res2 = GetRequest(msg.Url, msg.Headers);
 
-                        if (res2 != null && res2.Length > 0)
+                        if (res2 != null && res2.Length > 0 && onReceivedFromNetwork != null)
                         {
                             onReceivedFromNetwork(System.Text.Encoding.ASCII.GetBytes(res2));
                         }
@@ -368,7 +370,7 @@ namespace Janus.Comms
                     case "DELETE":
                         String res3 = DeleteRequest(msg.Url, msg.Headers);
 
-                        if (res3 != null && res3.Length > 0)
+                        if (res3 != null && res3.Length > 0 && onReceivedFromNetwork != null)
                         {
                             onReceivedFromNetwork(System.Text.Encoding.ASCII.GetBytes(res3));
                         }
@@ -443,8 +445,8 @@ namespace Janus.Comms
             public CrestronClientHTTPS()
             {
                 _client = new HttpsClient();
-                _client.HostVerification = false;
-                _client.PeerVerification = false;
+                _client.HostVerification = true;
+                _client.PeerVerification = true;
             }
 
             public string UserName { set {if (value != null || _client.UserName != null) _client.UserName = value; } }

@@ -136,7 +136,7 @@ namespace Janus.Comms
             {
                 if (timeout > 0)
                 {
-                    _client.Timeout = (timeout + 500) / 1000;
+                    _client.Timeout = Math.Max(1, (timeout + 500) / 1000);
                 }
                 else
                 {

@@ -47,16 +47,17 @@ namespace Janus.Discovery
 		}
 
         /// <summary>
-        /// Handlers run on the caller's thread. The null check and the call read the field
-        /// separately, with no lock.
+        /// Handlers run on the caller's thread. The field is read once, with no lock, so the null
+        /// check and the call see the same handlers.
         /// </summary>
         protected void RaiseDiscovery(T found)
 		{
             DBG.d("RaiseDiscovery");
-            if (this._DeviceDiscovered != null)
+            DiscoveredEventHandler discovered = this._DeviceDiscovered;
+            if (discovered != null)
 			{
                 DBG.v("RaiseDiscovery1");
-                this._DeviceDiscovered(this, found);
+                discovered(this, found);
 			}
 		}
 
@@ -93,10 +94,11 @@ namespace Janus.Discovery
 		protected void RaiseOffline(T offline)
 		{
 			DBG.d("RaiseOffline");
-			if ( this._DeviceOffline != null )
+			DiscoveredEventHandler offlineHandlers = this._DeviceOffline;
+			if ( offlineHandlers != null )
 			{
 				DBG.v("RaiseOffline1");
-				this._DeviceOffline(this, offline);
+				offlineHandlers(this, offline);
 			}	
 		}
 	}

@@ -104,7 +104,7 @@ namespace Janus.Persist
                 // application root.
                 dbPath = Path.Combine(Directory.GetApplicationRootDirectory(), "user");
                 dbPath = Path.Combine(dbPath, "JanusPersist");
-                dbPath = Path.Combine(dbPath, JANUS_PERSIST_FILE);
+                dbPath = dbPath + Path.DirectorySeparatorChar;
             }
 
 			this._persistFile = dbPath + JANUS_PERSIST_FILE;
@@ -254,8 +254,8 @@ namespace Janus.Persist
 			{
                 _writeTimer.Stop();
                 _doWrite(_writeTimer);
-                _writeTimer.Dispose();
 			}
+            _writeTimer.Dispose();
 
 			// Releases this instance's reference to the shared file lock; don't use the store
 			// after this.

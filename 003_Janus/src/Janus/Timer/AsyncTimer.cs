@@ -111,8 +111,8 @@ namespace Janus.Timer
 
         private void TimerCallback(object state)
         {
-            // Running is cleared on every tick, even for a repeating timer.
-            _running = false;
+            // A one-shot timer stops running when it fires; a repeating one runs until Stop.
+            if (_repeat == 0) _running = false;
 
             if (this.Callback != null)
             {
