@@ -119,7 +119,7 @@ namespace PlatformSolution
 
         private void _onMixCountFeedback(object sender, IntegerEventArgs args)
         {
-            this._tryAddPairedExtensionDevices((int) args.Value);
+            this._tryAddPairedExtensionDevices(args.Value);
         }
 
         public override void Initialize(object driverData)
@@ -206,7 +206,7 @@ namespace PlatformSolution
         }
         private void _tryAddPairedExtensionDevices()
         {
-            this._tryAddPairedExtensionDevices((int)_coreDriver.MixerCount);
+            this._tryAddPairedExtensionDevices(_coreDriver.MixerCount);
         }
 
         private void _addPairedExtensionDevice(Extension pairedDevice)
@@ -286,7 +286,7 @@ namespace PlatformSolution
 			// Extensions are disposed first, while the core driver they reference is still alive.
 			foreach (Extension extensionDevice in _pairedExtensions.Values)
 			{
-				((ABasicDriver) extensionDevice).Dispose();
+				extensionDevice.Dispose();
 			}
 
             if (_coreDriver != null)

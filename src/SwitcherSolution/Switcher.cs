@@ -253,7 +253,7 @@ namespace SwitcherSolution
 		{
 			// Only the exact string "ON" counts as powered; any other value, including lowercase,
 			// reads as off.
-			var state = args.Value.ToString() == "ON" ? true : false;
+			var state = args.Value == "ON";
 			DBG.i(string.Format("_onPowerFeedback  state {0}", state));
 			base.PowerIsOn = state;
 		}
