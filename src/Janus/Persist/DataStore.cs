@@ -85,7 +85,7 @@ namespace Janus.Persist
         }
 
         private AsyncTimer _writeTimer = new AsyncTimer("DataStore");
-        private TSDictionary<string, string> _conn = new TSDictionary<string, string>();
+        private TSDictionary<string, string> _values = new TSDictionary<string, string>();
         public DataStore(string databasePath)
 		{
             string dbPath = databasePath;
@@ -125,11 +125,11 @@ namespace Janus.Persist
                             // the keys already added stay and the store starts with them.
                             JObject o = JObject.Parse( sr.ReadToEnd() );
 
-                            using(_conn.Acquire())
+                            using(_values.Acquire())
                             {
                                 foreach (KeyValuePair<string, JToken> pair in o)
                                 {
-                                    _conn.Add(pair.Key, pair.Value.Value<string>());
+                                    _values.Add(pair.Key, pair.Value.Value<string>());
                                 }
                             }
                         }
@@ -271,9 +271,9 @@ namespace Janus.Persist
 
             private string _current;
 
-            internal DSEnumerator(TSDictionary<string,string> conn)
+            internal DSEnumerator(TSDictionary<string,string> values)
             {
-                _reader = conn.Keys.GetEnumerator();
+                _reader = values.Keys.GetEnumerator();
                 _current = null;
             }
 
@@ -315,7 +315,7 @@ namespace Janus.Persist
         }
         public IEnumerator<string> GetEnumerator()
         {
-            return new DSEnumerator(_conn);
+            return new DSEnumerator(_values);
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -328,10 +328,10 @@ namespace Janus.Persist
         /// </summary>
         public bool DeleteAll()
 		{
-            bool res = (_conn.Count > 0);
-            using (_conn.Acquire())
+            bool res = (_values.Count > 0);
+            using (_values.Acquire())
             {
-                _conn.Clear();
+                _values.Clear();
             }
             if (res)
                 this._scheduleWrite();
@@ -341,11 +341,11 @@ namespace Janus.Persist
 		public bool DeleteValue(string name)
 		{
             bool res;
-            using (_conn.Acquire())
+            using (_values.Acquire())
             {
-                res = _conn.ContainsKey(name);
+                res = _values.ContainsKey(name);
                 if (res)
-                    _conn.Remove(name);
+                    _values.Remove(name);
             }
             if (res)
                 this._scheduleWrite();
@@ -359,16 +359,16 @@ namespace Janus.Persist
         /// </summary>
         private bool _getValue<T>(string name, ref T value, _ParseValue<T> parser)
         {
-            using (this._conn.Acquire())
+            using (this._values.Acquire())
             {
-                if (!this._conn.ContainsKey(name))
+                if (!this._values.ContainsKey(name))
                 {
                     return false;
                 }
 
                 try
                 {
-                    value = parser(this._conn[name]);
+                    value = parser(this._values[name]);
                     return true;
                 }
                 catch (Exception)
@@ -431,8 +431,8 @@ namespace Janus.Persist
 		/// </summary>
 		private void _setValue<T>(string name, T value)
 		{
-			this._conn[name] = value.ToString();
-            this._conn[DataStore.LAST_UPDATED] = ((int)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
+			this._values[name] = value.ToString();
+            this._values[DataStore.LAST_UPDATED] = ((int)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
 			this._scheduleWrite();
 		}
 
@@ -462,9 +462,9 @@ namespace Janus.Persist
 			JObject data = new JObject();
 
             DBG.d("Persistent write locking data");
-			using ( this._conn.Acquire() )
+			using ( this._values.Acquire() )
 			{
-                foreach (KeyValuePair<string, string> pair in _conn)
+                foreach (KeyValuePair<string, string> pair in _values)
 				{
 					data[pair.Key] = pair.Value;
 				}
